@@ -22,7 +22,7 @@ static class Game
         Environment.CurrentDirectory = Directory.CreateTempSubdirectory("scoreboard").FullName;
         Directory.CreateDirectory(Config = BepInEx.Paths.ConfigPath);
         File.WriteAllText(Cfg = Path.Combine(Config, "stickfight.sessionscoreboard.cfg"), "[Scoreboard]\nEnabled = true\nOldKey = 1\n");
-        File.WriteAllText(ScoresFile = Path.Combine(Config, "SessionScoreboard.txt"), "# slot wins kills deaths\n1 2 3 4\nnot a score\n1 5 6 7\n");
+        File.WriteAllText(ScoresFile = Path.Combine(Config, "SessionScoreboard.txt"), "# slot wins kills deaths\n1 2 3 4\nnot a score\n4 1 1 1\n1 5 6 7\n");
         Console.SetOut(Log);
         Host.Start();
         LoadedScores = string.Join("|", new[] { Scores.Wins, Scores.Kills, Scores.Deaths }.Select(a => string.Join(" ", a)));

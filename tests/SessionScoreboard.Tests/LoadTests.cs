@@ -33,7 +33,7 @@ public class LoadTests
     [Fact]
     public void ReadsSavedScoresSkippingWhatDoesNotParse()
     {
-        // The header and the bad line are skipped; slot 1 keeps its last line.
+        // The header, the bad line and slot 4 are skipped; slot 1 keeps its last line.
         Assert.Equal("0 5 0 0|0 6 0 0|0 7 0 0", Game.LoadedScores);
         Game.Fresh("fight");
         Game.Run("kill 2 1");
