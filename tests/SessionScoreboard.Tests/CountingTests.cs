@@ -79,7 +79,7 @@ public class CountingTests
         Game.Fresh("fight");
         Vector3 victim = Game.Player(2).transform.position;
         var rocket = new GameObject("Rocket");
-        rocket.transform.position = victim + new Vector3(away, 0f, 0f);
+        rocket.transform.position = new Vector3(victim.x + away, victim.y, victim.z);
         rocket.AddComponent<DamagerHolder>().damager = Game.Player(owner);
         rocket.AddComponent<SpawnObject>().GO();
         Game.Run("wait " + wait);

@@ -19,7 +19,9 @@ static class Game
 
     static Game()
     {
-        Environment.CurrentDirectory = Directory.CreateTempSubdirectory("scoreboard").FullName;
+        string folder = Directory.CreateTempSubdirectory("scoreboard").FullName;
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(folder, true);
+        Environment.CurrentDirectory = folder;
         Directory.CreateDirectory(Config = BepInEx.Paths.ConfigPath);
         File.WriteAllText(Cfg = Path.Combine(Config, "stickfight.sessionscoreboard.cfg"), "[Scoreboard]\nEnabled = true\nOldKey = 1\n");
         File.WriteAllText(ScoresFile = Path.Combine(Config, "SessionScoreboard.txt"), "# slot wins kills deaths\n1 2 3 4\nnot a score\n4 1 1 1\n1 5 6 7\n");
