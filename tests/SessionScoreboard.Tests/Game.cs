@@ -46,6 +46,9 @@ static class Game
         Run("online off", "resume", "load", round, "wait 0.5");
     }
 
+    /// How many logged lines contain the text.
+    public static int Logged(string text) => Log.ToString().Split('\n').Count(l => l.Contains(text));
+
     public static Controller Player(int n) => ControllerHandler.Instance.players.First(c => c.playerID == n - 1);
 
     public static TMP_Text Text(string name) => UnityEngine.Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.name == name);

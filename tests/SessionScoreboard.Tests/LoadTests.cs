@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using BepInEx.Bootstrap;
 using SessionScoreboard;
 using SFQoL;
@@ -7,7 +6,7 @@ using Xunit;
 
 public class LoadTests
 {
-    static int Warnings => Game.Log.ToString().Split('\n').Count(l => l.StartsWith("[Warning"));
+    static int Warnings => Game.Logged("[Warning");
 
     [Fact]
     public void LoadsWithItsConfigAndBoard()

@@ -10,7 +10,7 @@ public class ShowingTests
 {
     static TMP_Text Table => Game.Text("Table");
     static float PanelAlpha => Table.GetComponentInParent<CanvasGroup>().alpha;
-    static int Resets => Game.Log.ToString().Split('\n').Count(l => l.EndsWith("Scoreboard reset."));
+    static int Resets => Game.Logged("Scoreboard reset.");
 
     [Fact]
     public void PausePanelFadesInWithScoresInPlayerColoursAndOutOnResume()
