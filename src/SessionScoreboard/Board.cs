@@ -62,6 +62,8 @@ namespace SessionScoreboard
             {
                 wall.gameObject.SetActive(on);
                 if (wallHint != null) wallHint.gameObject.SetActive(on);
+                // Redraws so the wall's pattern copies follow it.
+                wallDrawn = false;
             }
 
             if (pause == null && GameManager.Instance != null) pause = GameManager.Instance.GetComponent<PauseManager>();
@@ -417,7 +419,7 @@ namespace SessionScoreboard
                 }
 
                 // The wall board's own copy for the same player
-                var wallMaterial = has && wall != null ? PatternFor(p, wall.fontSharedMaterial) : null;
+                var wallMaterial = has && wall != null && wall.gameObject.activeSelf ? PatternFor(p, wall.fontSharedMaterial) : null;
                 if (wallMaterial != null && wallPatterns[p] == null)
                     wallPatterns[p] = Copy(wall, "SessionScoreboardPattern" + p);
                 var worldText = wallPatterns[p];
