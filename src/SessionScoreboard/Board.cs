@@ -37,8 +37,8 @@ namespace SessionScoreboard
         bool waitRelease;
         PauseManager pause;
         // Per-player copies of the table and of the wall board, drawn with that player's pattern material.
-        readonly TextMeshProUGUI[] panelPatterns = new TextMeshProUGUI[4];
-        readonly TextMeshPro[] wallPatterns = new TextMeshPro[4];
+        readonly TextMeshProUGUI[] panelPatterns = new TextMeshProUGUI[Scores.Slots];
+        readonly TextMeshPro[] wallPatterns = new TextMeshPro[Scores.Slots];
 
         // The wall board and its hint are copied from the lobby's own line and hung at a fixed place beside it.
         const string LobbyLine = "KILL YOUR FRIENDS TO START";
@@ -334,7 +334,7 @@ namespace SessionScoreboard
             var ch = ControllerHandler.Instance;
             if (ch != null)
                 foreach (var c in ch.players)
-                    if (c != null && c.playerID >= 0 && c.playerID < 4) mask |= 1 << c.playerID;
+                    if (c != null && c.playerID >= 0 && c.playerID < Scores.Slots) mask |= 1 << c.playerID;
             return mask;
         }
 
@@ -365,7 +365,7 @@ namespace SessionScoreboard
         string Looks(int playersNow)
         {
             var all = new StringBuilder();
-            for (int p = 0; p < 4; p++)
+            for (int p = 0; p < Scores.Slots; p++)
                 if ((playersNow & (1 << p)) != 0)
                 {
                     all.Append(SFQoL.Ui.Hex(PlayerColor(p)));
@@ -379,7 +379,7 @@ namespace SessionScoreboard
 
         void DrawPatterns(int playersNow)
         {
-            for (int p = 0; p < 4; p++)
+            for (int p = 0; p < Scores.Slots; p++)
             {
                 bool has = (playersNow & (1 << p)) != 0;
                 var material = has ? PatternFor(p, table.fontSharedMaterial) : null;
@@ -523,7 +523,7 @@ namespace SessionScoreboard
             all.Append("<size=55%><pos=24%>WINS<pos=49%>KILLS<pos=74%>DEATHS</size>");
             if (panelColours) all.Append("</color>");
             int rows = 0;
-            for (int p = 0; p < 4; p++)
+            for (int p = 0; p < Scores.Slots; p++)
                 if ((players & (1 << p)) != 0)
                 {
                     rows++;
