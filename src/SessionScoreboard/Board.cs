@@ -224,19 +224,19 @@ namespace SessionScoreboard
             var topLeft = ToCanvas(canvasRt, cam, ui, corners[1]);
             var topRight = ToCanvas(canvasRt, cam, ui, corners[2]);
             // The wall board's top edge length in canvas units, used as the table width.
-            float on = (topRight - topLeft).magnitude;
-            if (on < 10f || wall.rectTransform.rect.width <= 0f) return;   // too small to measure
+            float width = (topRight - topLeft).magnitude;
+            if (width < 10f || wall.rectTransform.rect.width <= 0f) return;   // too small to measure
             if (!canvasRt.rect.Contains(topLeft) || !canvasRt.rect.Contains(topRight)) return; // off screen
 
             // Canvas units per wall rect unit, e.g. 453 canvas units over a rect width of 8.4
             // gives about 53.9.
-            float squash = on / wall.rectTransform.rect.width;
+            float canvasPerUnit = width / wall.rectTransform.rect.width;
             Match(table, wall);
             Match(hint, wallHint);
 
             // The same probe string measured on both texts at the wall's font size gives how much wider
             // the wall draws it than the canvas text does.
-            float boardFont0 = table.fontSize;
+            float tableFont = table.fontSize;
             // Measured at the wall's size and then restored, so the table's drawn size is not left
             // changed.
             table.fontSize = wall.fontSize;
@@ -244,24 +244,24 @@ namespace SessionScoreboard
             // Falls back to 1 when the canvas text measures zero width, avoiding a division by
             // zero.
             float natural = narrow > 0f ? wall.GetPreferredValues(Probe).x / narrow : 1f;
-            table.fontSize = boardFont0;
+            table.fontSize = tableFont;
 
             float lossyY = Mathf.Max(0.0001f, wall.transform.lossyScale.y);
-            // E.g. font 5.2 with natural 0.1 and squash 53.9 gives about 28.
-            float visibleFont = wall.fontSize * natural * squash;
+            // E.g. font 5.2 with natural 0.1 and 53.9 canvas units per unit gives about 28.
+            float visibleFont = wall.fontSize * natural * canvasPerUnit;
 
             // Laid out again only when the placement or the size has actually changed.
             bool changed = (topLeft - boardTopLeft).sqrMagnitude > 0.25f || Mathf.Abs(visibleFont - boardFont) > 0.05f
-                           || Mathf.Abs(on - boardWidth) > 0.5f;
+                           || Mathf.Abs(width - boardWidth) > 0.5f;
             boardTopLeft = topLeft;
-            boardWidth = on;
+            boardWidth = width;
             boardFont = visibleFont;
             lobbyScale = lossyY;
             // The 0.35 world-unit gap used by AnimateWallHint, turned into canvas units.
-            hintGap = 0.35f * squash / lossyY;
+            hintGap = 0.35f * canvasPerUnit / lossyY;
             if (changed)
             {
-                Plugin.Log.LogDebug($"Lobby board on screen: top left {topLeft}, width {on:F1}, font {visibleFont:F2}, scale {lossyY:F3}, hint gap {hintGap:F1}");
+                Plugin.Log.LogDebug($"Lobby board on screen: top left {topLeft}, width {width:F1}, font {visibleFont:F2}, scale {lossyY:F3}, hint gap {hintGap:F1}");
                 Layout();
             }
         }
@@ -369,10 +369,10 @@ namespace SessionScoreboard
                 if ((playersNow & (1 << p)) != 0)
                 {
                     all.Append(SFQoL.Ui.Hex(PlayerColor(p)));
-                    var member = PatternFor(p, table != null ? table.fontSharedMaterial : null);
+                    var pattern = PatternFor(p, table != null ? table.fontSharedMaterial : null);
                     // Instance ID 0 stands for no pattern material, so a pattern appearing or
                     // going changes the key.
-                    all.Append(member != null ? member.GetInstanceID() : 0).Append(',');
+                    all.Append(pattern != null ? pattern.GetInstanceID() : 0).Append(',');
                 }
             return all.ToString();
         }
@@ -476,9 +476,9 @@ namespace SessionScoreboard
             if (info != null && info.myMaterial != null)
             {
                 // Alpha is forced to 1 so the hex colour is never drawn see-through.
-                var mat = info.myMaterial.color;
-                mat.a = 1f;
-                return mat;
+                var color = info.myMaterial.color;
+                color.a = 1f;
+                return color;
             }
             return SFQoL.Ui.SlotColor(slot);
         }
