@@ -185,7 +185,7 @@ namespace SessionScoreboard
             // changes with the number of rows.
             wallHint.transform.position = new Vector3(p.x, p.y - wall.preferredHeight - 0.35f, p.z);
             if (wallHint.text != wanted) wallHint.text = wanted;
-            wallHint.color = Color.Lerp(HintGrey, red, redAmount);
+            wallHint.color = Color.Lerp(wallGrey, red, redAmount);
         }
 
         // A player colour toned down towards the wall's own grey
@@ -194,8 +194,6 @@ namespace SessionScoreboard
             // 38% of the way from the wall grey to the player's colour.
             return SFQoL.Ui.Hex(Color.Lerp(wallGrey, c, 0.38f));
         }
-
-        Color HintGrey => wallGrey;
 
         void Capture()
         {
