@@ -47,8 +47,7 @@ internal static class Ui
             if (box == null && !boxSearched)
             {
                 boxSearched = true;
-                Sprite[] all = Resources.FindObjectsOfTypeAll<Sprite>();
-                foreach (Sprite s in all)
+                foreach (Sprite s in Resources.FindObjectsOfTypeAll<Sprite>())
                     if (s.name == "box") { box = s; break; }
             }
             return box;

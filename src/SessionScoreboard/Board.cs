@@ -275,8 +275,7 @@ namespace SessionScoreboard
 
         static Vector2 ToCanvas(RectTransform canvasRt, Camera world, Camera ui, Vector3 p)
         {
-            var screen = (Vector2)world.WorldToScreenPoint(p);
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRt, screen, ui, out var local);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRt, world.WorldToScreenPoint(p), ui, out var local);
             return local;
         }
 
@@ -292,9 +291,8 @@ namespace SessionScoreboard
             rt.sizeDelta = new Vector2(boardWidth, boardFont * 8f);
             // Updates the mesh now so preferredHeight reflects the new font size and text.
             table.ForceMeshUpdate();
-            float panel = table.preferredHeight;
             // Places the hint below the table as the wall hint sits below the wall board.
-            float hintY = boardTopLeft.y - (panel / lobbyScale + hintGap);
+            float hintY = boardTopLeft.y - (table.preferredHeight / lobbyScale + hintGap);
             hint.fontSize = boardFont * 0.5f;
             hint.rectTransform.anchoredPosition = new Vector2(boardTopLeft.x, hintY);
             hint.rectTransform.sizeDelta = new Vector2(boardWidth, boardFont);
@@ -340,10 +338,9 @@ namespace SessionScoreboard
         {
             drawn = Scores.Version;
             drawnPlayers = players;
-            string text = BoardText(players, true);
             // Layout follows the text change because the hint's position depends on the table's
             // height.
-            table.text = text;
+            table.text = BoardText(players, true);
             Layout();
 
             wallDrawn = wall != null;
