@@ -359,17 +359,17 @@ namespace SessionScoreboard
         // The player colours and pattern materials as they stand, so a change in either can be noticed
         string Looks(int playersNow)
         {
-            var all = new StringBuilder();
+            var key = new StringBuilder();
             for (int p = 0; p < Scores.Slots; p++)
                 if ((playersNow & (1 << p)) != 0)
                 {
-                    all.Append(SFQoL.Ui.Hex(PlayerColor(p)));
+                    key.Append(SFQoL.Ui.Hex(PlayerColor(p)));
                     var pattern = PatternFor(p, table != null ? table.fontSharedMaterial : null);
                     // Instance ID 0 stands for no pattern material, so a pattern appearing or
                     // going changes the key.
-                    all.Append(pattern != null ? pattern.GetInstanceID() : 0).Append(',');
+                    key.Append(pattern != null ? pattern.GetInstanceID() : 0).Append(',');
                 }
-            return all.ToString();
+            return key.ToString();
         }
 
         void DrawPatterns(int playersNow)
@@ -512,11 +512,11 @@ namespace SessionScoreboard
             // The mask pass writes no colour tags, leaving the pattern material's own look in
             // place.
             if (alphaMask) panelColours = false;
-            var all = new StringBuilder();
-            if (alphaMask) all.Append("<alpha=#00>");
-            if (panelColours) all.Append("<color=#9A9A9A>");
-            all.Append("<size=55%><pos=24%>WINS<pos=49%>KILLS<pos=74%>DEATHS</size>");
-            if (panelColours) all.Append("</color>");
+            var text = new StringBuilder();
+            if (alphaMask) text.Append("<alpha=#00>");
+            if (panelColours) text.Append("<color=#9A9A9A>");
+            text.Append("<size=55%><pos=24%>WINS<pos=49%>KILLS<pos=74%>DEATHS</size>");
+            if (panelColours) text.Append("</color>");
             int rows = 0;
             for (int p = 0; p < Scores.Slots; p++)
                 if ((players & (1 << p)) != 0)
@@ -525,15 +525,15 @@ namespace SessionScoreboard
                     var c = PlayerColor(p);
                     // Everything except this player's label is at alpha 0 but still laid out, so
                     // the label lands exactly over the board's own.
-                    if (alphaMask) all.Append(p == onlySlot ? "\n<alpha=#FF>P" + (p + 1) + "<alpha=#00>" : "\nP" + (p + 1));
-                    else all.Append("\n<color=").Append(panelColours ? SFQoL.Ui.Hex(c) : Dim(c)).Append(">P").Append(p + 1).Append("</color>");
-                    all.Append("<pos=24%>").Append(Scores.Wins[p]).Append("<pos=49%>").Append(Scores.Kills[p]).Append("<pos=74%>").Append(Scores.Deaths[p]);
+                    if (alphaMask) text.Append(p == onlySlot ? "\n<alpha=#FF>P" + (p + 1) + "<alpha=#00>" : "\nP" + (p + 1));
+                    else text.Append("\n<color=").Append(panelColours ? SFQoL.Ui.Hex(c) : Dim(c)).Append(">P").Append(p + 1).Append("</color>");
+                    text.Append("<pos=24%>").Append(Scores.Wins[p]).Append("<pos=49%>").Append(Scores.Kills[p]).Append("<pos=74%>").Append(Scores.Deaths[p]);
                 }
             // Only the mask pass goes to nothing when nobody is there; the display pass writes
             // "NOBODY HAS JOINED" beneath the header
             if (rows == 0 && alphaMask) return "";
-            if (rows == 0) all.Append(panelColours ? "\n<color=#9A9A9A><size=55%>NOBODY HAS JOINED</size></color>" : "\n<size=55%>NOBODY HAS JOINED</size>");
-            return all.ToString();
+            if (rows == 0) text.Append(panelColours ? "\n<color=#9A9A9A><size=55%>NOBODY HAS JOINED</size></color>" : "\n<size=55%>NOBODY HAS JOINED</size>");
+            return text.ToString();
         }
     }
 }
